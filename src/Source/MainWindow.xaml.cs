@@ -978,6 +978,7 @@ namespace Waveform
                 if (PluginContext[index] != null)
                 {
                     PluginEnabled[index] = false;
+                    PluginContext[index] = null;
                     switch (index)
                     {
                         case 0:
