@@ -45,6 +45,7 @@ namespace Waveform
         private SampleChannel sc;
         private readonly List<float> samples = new();
         private readonly ManualResetEvent wait = new(false);
+        private readonly object writerLock = new();
         // normalize
         private float averageNormal;
         private float thresholdNormal = 0.2f;
@@ -315,12 +316,11 @@ namespace Waveform
                         index -= drawCount;
                     }
 
-                    System.Windows.Media.PixelFormat format = System.Windows.Media.PixelFormats.Bgr32;
                     bmpStream.SetLength(0);
                     bmp.Save(bmpStream, System.Drawing.Imaging.ImageFormat.Bmp);
-                    System.Windows.Media.Imaging.BitmapSource source = System.Windows.Media.Imaging.BitmapSource.Create(
-                        (int)wave_image.Width, (int)wave_image.Height, 96, 96, format, null, bmpStream.GetBuffer(),
-                        (int)((wave_image.Width * format.BitsPerPixel + 7) / 8)
+                    bmpStream.Position = 0;
+                    System.Windows.Media.Imaging.BitmapSource source = System.Windows.Media.Imaging.BitmapFrame.Create(
+                        bmpStream, System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad
                     );
                     bmpStream.Flush();
                     System.Windows.Media.Effects.BlurEffect blur = new()
@@ -400,8 +400,8 @@ namespace Waveform
             float[] bufferAsFloat = new float[e.BytesRecorded];
             using (var rawStream = new RawSourceWaveStream(buffer, 0, buffer.Length, capture.WaveFormat))
             {
-                rawStream.ToSampleProvider().Read(bufferAsFloat, 0, bufferAsFloat.Length);
-                bufferAsFloat = bufferAsFloat.TakeWhile(t => t != 0).ToArray();
+                int samplesRead = rawStream.ToSampleProvider().Read(bufferAsFloat, 0, bufferAsFloat.Length);
+                bufferAsFloat = bufferAsFloat.Take(samplesRead).ToArray();
 
                 try
                 {
@@ -417,7 +417,7 @@ namespace Waveform
                     }
                     else if (Peak == 0)
                     {
-                        Peak = -0.001f;
+                        Peak = 0.001f;
                     }
                     else if (Peak == 0)
                     {
@@ -498,19 +498,22 @@ namespace Waveform
                     Clamp(-0.99f, 0.99f, ref processingSample);
 
                     // update buffers
-                    if (record && option == OptionID.Microphone)
+                    lock (writerLock)
                     {
-                        if (writer == null)
+                        if (record && option == OptionID.Microphone)
                         {
-                            InitWriter();
+                            if (writer == null)
+                            {
+                                InitWriter();
+                            }
+                            writer.WriteSample(processingSample);
                         }
-                        writer.WriteSample(processingSample);
                     }
 
                     byte[] values = new byte[]
                     {
-                        (byte)(((uint)(processingSample * Int32.MaxValue)) >> 16),
-                        (byte)(((uint)(processingSample * Int32.MaxValue)) >> 24),
+                        (byte)(((int)(processingSample * Int32.MaxValue)) >> 16),
+                        (byte)(((int)(processingSample * Int32.MaxValue)) >> 24),
                     };
 
                     bufferGated[i] = values[0];
@@ -681,11 +684,14 @@ namespace Waveform
         {
             record = !record;
             button_record.Content = record ? "Stop" : "Record";
-            if (!record && writer != null)
+            lock (writerLock)
             {
-                writer.Flush();
-                writer.Close();
-                writer = null;
+                if (!record && writer != null)
+                {
+                    writer.Flush();
+                    writer.Close();
+                    writer = null;
+                }
             }
         }
 
@@ -829,7 +835,7 @@ namespace Waveform
                                 }
 
                                 PluginContext.PluginCommandStub.Commands.SetBlockSize(blockSize);
-                                PluginContext.PluginCommandStub.Commands.SetSampleRate(44100);
+                                PluginContext.PluginCommandStub.Commands.SetSampleRate(captureRate);
 
                                 var inVstBuffs = inBufferManager.Buffers.ToArray();
                                 var outVstBuffs = outBufferManager.Buffers.ToArray();
@@ -839,6 +845,7 @@ namespace Waveform
                                 PluginContext.PluginCommandStub.Commands.StopProcess();
 
                                 int i = 0;
+                                values = new float[outCount];
                                 foreach (VstAudioBuffer item in outBufferManager.Buffers)
                                 {
                                     var outBuffer = item.AsSpan();
@@ -853,13 +860,15 @@ namespace Waveform
                     {
                         if (MessageBox.Show(x.ToString() + "\n\nClose program?", "Error", MessageBoxButton.YesNo, MessageBoxImage.Error) == MessageBoxResult.Yes)
                         {
-                            Close();
+                            // Close on the window's thread; rethrowing stops the capture thread, as Close() here did
+                            Dispatcher.BeginInvoke(new Action(Close));
+                            throw;
                         }
                     }
                 }
             }
 
-            return values;
+            return new float[] { inBuffer };
         }
 
         private void VSTProcess(byte[] inBuffer, out byte[] outBuffer)
@@ -900,7 +909,7 @@ namespace Waveform
                                 }
 
                                 PluginContext.PluginCommandStub.Commands.SetBlockSize(blockSize);
-                                PluginContext.PluginCommandStub.Commands.SetSampleRate(44100);
+                                PluginContext.PluginCommandStub.Commands.SetSampleRate(captureRate);
 
                                 var inVstBuffs = inBufferManager.Buffers.ToArray();
                                 var outVstBuffs = outBufferManager.Buffers.ToArray();
@@ -919,8 +928,8 @@ namespace Waveform
                                     {
                                         byte[] values = new byte[]
                                         {
-                                            (byte)((uint)((outSpan[i]) * Int32.MaxValue) >> 16),
-                                            (byte)((uint)((outSpan[i]) * Int32.MaxValue) >> 24),
+                                            (byte)((int)((outSpan[i]) * Int32.MaxValue) >> 16),
+                                            (byte)((int)((outSpan[i]) * Int32.MaxValue) >> 24),
                                         };
                                         if (i % 2 == 0)
                                         {
@@ -958,7 +967,9 @@ namespace Waveform
                     {
                         if (MessageBox.Show(x.ToString() + "\n\nClose program?", "Error", MessageBoxButton.YesNo, MessageBoxImage.Error) == MessageBoxResult.Yes)
                         {
-                            Close();
+                            // Close on the window's thread; rethrowing stops the capture thread, as Close() here did
+                            Dispatcher.BeginInvoke(new Action(Close));
+                            throw;
                         }
                     }
                 }
