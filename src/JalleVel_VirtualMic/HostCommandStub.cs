@@ -146,8 +146,7 @@ namespace Waveform
                 try
                 {
                     _cmdStub.RaisePluginCalled("GetCurrentPluginID()");
-                    int value = _cmdStub.PluginContext.PluginInfo.PluginID;
-                    return value;
+                    return _cmdStub.PluginContext.PluginInfo.PluginID;
                 }
                 catch (Exception)
                 {

@@ -240,8 +240,7 @@ namespace Waveform
                     }
 
                     drawCount = 1280;
-                    int state = option;
-                    if (state == OptionID.Microphone)
+                    if (option == OptionID.Microphone)
                     {
                         if (stream != null && stream.Length != 0)
                         {
@@ -351,8 +350,7 @@ namespace Waveform
 
         private void AudioCapture()
         {
-            int state = option;
-            switch (state)
+            switch (option)
             {
                 case OptionID.System:
                     capture = new WasapiLoopbackCapture();
@@ -698,7 +696,7 @@ namespace Waveform
         private void InitWriter()
         {
             DateTime dateTime = DateTime.Now;
-            name = $"Recorded-on_" + $"{dateTime}".Replace('/', '-').Replace(':', '-') + ".wav";
+            name = "Recorded-on_" + $"{dateTime}".Replace('/', '-').Replace(':', '-') + ".wav";
 
             writer = new WaveFileWriter(name, capture.WaveFormat);
         }
@@ -752,9 +750,9 @@ namespace Waveform
         private void ProcessValues(bool load = true)
         {
             DataStore settings = new("settings");
-            bool check = false;
+            bool created = !settings.BlockExists("EQ");
             Block eq;
-            if (check = !settings.BlockExists("EQ"))
+            if (created)
             {
                 eq = settings.NewBlock(new string[] { "eq1", "eq2", "eq3", "eq4", "eq5", "eq6", "eq7", "eq8" }, "EQ");
             }
@@ -777,7 +775,7 @@ namespace Waveform
             }
             else
             {
-                if (!check)
+                if (!created)
                 {
                     Equalizer eq1 = EQs[0];
                     eq1.eqControls[0].Value = float.Parse(eq.GetValue("eq1"));
@@ -1073,19 +1071,18 @@ namespace Waveform
                     Filter = "Plugins (*.dll)|*.dll",
                 };
                 openFileDialog.ShowDialog();
-                string fileName = "C:\\";
                 if (openFileDialog.FileName.Length < 4)
                 {
                     e.Handled = true;
                     return;
                 }
 
-                fileName = openFileDialog.FileName;
+                string fileName = openFileDialog.FileName;
                 var pluginCtx = this.OpenPlugin(fileName);
 
                 if (pluginCtx != null)
                 {
-                    PluginContext![index] = pluginCtx;
+                    PluginContext[index] = pluginCtx;
                     PluginEnabled[index] = true;
 
                     switch (index)
@@ -1167,11 +1164,11 @@ namespace Waveform
         private void VST_CheckClick(object sender, RoutedEventArgs e)
         {
             var check = (CheckBox)e.Source;
-            string name = ((CheckBox)e.Source).Content.ToString();
+            string name = check.Content.ToString();
             _ = int.TryParse(name[(name.LastIndexOf(' ') + 1)..], out int index);
             index--;
 
-            if (index >= 0 && index < 8)
+            if (index >= 0 && index < PluginContext.Length)
             {
                 if (PluginContext[index] != null)
                 {
