@@ -39,7 +39,7 @@ namespace Waveform
         private WaveFileReader reader;
         private WaveStream stream;
         private WaveOut output;
-        private WasapiOut Output;
+        private WasapiOut monitorOutput;
         private WaveFileWriter writer;
         private EnvelopeGenerator envelope;
         private SampleChannel sc;
@@ -78,7 +78,7 @@ namespace Waveform
         private int drawCount = 30;
         private float width = 3f;
         private uint sampleRate = 32000, channels = 2;
-        private float value = 0f;
+        private float scale = 0f;
 
         private float attack = 0.1f;
 
@@ -194,7 +194,7 @@ namespace Waveform
 
             float[] buffer = new float[] { };
             output = new();
-            Output = new(currentDevice, AudioClientShareMode.Shared, false, 0);
+            monitorOutput = new(currentDevice, AudioClientShareMode.Shared, false, 0);
             if (capture != null)
             {
                 bufferGated = new BufferedWaveProvider(capture.WaveFormat);
@@ -214,7 +214,7 @@ namespace Waveform
 
             DependencyProperty property = DependencyProperty.Register("effect", typeof(float), typeof(Window));
 
-            void method()
+            void DrawFrame()
             {
                 label_status.Foreground = timeFlag ? System.Windows.Media.Brushes.Red : System.Windows.Media.Brushes.Black;
 
@@ -250,23 +250,23 @@ namespace Waveform
                             {
                                 if (playbackStart || changedGate || updateDevice)
                                 {
-                                    Output.Dispose();
-                                    Output = new(currentDevice, AudioClientShareMode.Shared, false, 0);
-                                    Output.Init(bufferGated);
+                                    monitorOutput.Dispose();
+                                    monitorOutput = new(currentDevice, AudioClientShareMode.Shared, false, 0);
+                                    monitorOutput.Init(bufferGated);
                                     playbackStart = false;
                                     changedGate = false;
                                     updateDevice = false;
                                 }
-                                if (Output.PlaybackState != PlaybackState.Playing)
+                                if (monitorOutput.PlaybackState != PlaybackState.Playing)
                                 {
-                                    Output.Play();
+                                    monitorOutput.Play();
                                 }
                             }
                             else
                             {
-                                if (Output.PlaybackState != PlaybackState.Stopped)
+                                if (monitorOutput.PlaybackState != PlaybackState.Stopped)
                                 {
-                                    Output.Stop();
+                                    monitorOutput.Stop();
                                 }
                             }
 
@@ -302,7 +302,7 @@ namespace Waveform
                             points[y] = new PointF(width * y, (height * x) + height);
                             bytes[y] = 1;
 
-                            if ((i * -1 % drawCount) / ((length == 0 ? drawCount : length) / (value >= 0.3f ? 3 : 1)) == 0)
+                            if ((i * -1 % drawCount) / ((length == 0 ? drawCount : length) / (scale >= 0.3f ? 3 : 1)) == 0)
                             {
                                 g.DrawPath(pen, new GraphicsPath(points, bytes));
                             }
@@ -331,9 +331,9 @@ namespace Waveform
                     wave_image.Source = source;
                     wave_image.Effect = blur;
                 }
-                wave_image.Dispatcher.BeginInvoke(new Action(method), System.Windows.Threading.DispatcherPriority.Input);
+                wave_image.Dispatcher.BeginInvoke(new Action(DrawFrame), System.Windows.Threading.DispatcherPriority.Input);
             }
-            wave_image.Dispatcher.BeginInvoke(new Action(method), System.Windows.Threading.DispatcherPriority.Input);
+            wave_image.Dispatcher.BeginInvoke(new Action(DrawFrame), System.Windows.Threading.DispatcherPriority.Input);
         }
 
         private void Output_PlaybackStopped(object sender, StoppedEventArgs e)
@@ -525,7 +525,7 @@ namespace Waveform
                 }
 
                 bytesRecorded = e.BytesRecorded;
-                length = (int)Math.Min(Math.Max(e.BytesRecorded * value, 512), 1536);
+                length = (int)Math.Min(Math.Max(e.BytesRecorded * scale, 512), 1536);
                 stream = new RawSourceWaveStream(bufferGated, 0, bufferGated.Length, capture.WaveFormat);
                 if (!set)
                 {
@@ -588,7 +588,7 @@ namespace Waveform
 
         private void On_ChangeValue(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            value = (float)Math.Max(0.01, e.NewValue);
+            scale = (float)Math.Max(0.01, e.NewValue);
         }
 
         private void On_MouseDown(object target, System.Windows.Input.MouseButtonEventArgs e)
@@ -712,8 +712,8 @@ namespace Waveform
             }
             if (startedGenerate)
             {
-                Output.Stop();
-                Output.Dispose();
+                monitorOutput.Stop();
+                monitorOutput.Dispose();
             }
             if (writer != null && record)
             {
