@@ -858,7 +858,7 @@ namespace Waveform
                     {
                         if (MessageBox.Show(x.ToString() + "\n\nClose program?", "Error", MessageBoxButton.YesNo, MessageBoxImage.Error) == MessageBoxResult.Yes)
                         {
-                            // Close on the window's thread; rethrowing stops the capture thread, as Close() here did
+                            // Close on the window's thread; rethrowing stops the capture thread
                             Dispatcher.BeginInvoke(new Action(Close));
                             throw;
                         }
@@ -965,7 +965,7 @@ namespace Waveform
                     {
                         if (MessageBox.Show(x.ToString() + "\n\nClose program?", "Error", MessageBoxButton.YesNo, MessageBoxImage.Error) == MessageBoxResult.Yes)
                         {
-                            // Close on the window's thread; rethrowing stops the capture thread, as Close() here did
+                            // Close on the window's thread; rethrowing stops the capture thread
                             Dispatcher.BeginInvoke(new Action(Close));
                             throw;
                         }
